@@ -115,11 +115,11 @@ namespace ProdOrderRelease.Tests
         [Fact]
         public void SerialNumbersToPrintAndToPrintAgain()
         {
-            Release();
+            Release("1001", 1);
             DataTable sn = App.GetSNDetial();
-            Assert.Equal(new object[] { "3C-LAV-FR" }, Column(sn, "part_no"));
+            Assert.Equal(new object[] { "LAV-FL", "3C-LAV-FR" }, Column(sn, "part_no"));
             Assert.Equal("0001", sn.Rows[0]["tray_no"]);
-            Assert.Equal("右前托盘", sn.Rows[0]["tray_name"]);
+            Assert.Equal("右前托盘", sn.Rows[1]["tray_name"]);
             Assert.Empty(App.GetComplementSNDetial(" ").Rows);
 
             DataTable info = App.GetModelProdInfo(Convert.ToInt32(sn.Rows[0]["model_id"]));
@@ -129,30 +129,135 @@ namespace ProdOrderRelease.Tests
         [Fact]
         public void MarkPrinted()
         {
-            Release();
+            Release("1001", 1);
             DataTable sn = App.GetSNDetial();
             Assert.True(App.UpdateBarcodePrintStatus(sn));
             Assert.True(App.UpdateTrayPagePrintStatus(sn));
 
             Assert.Empty(App.GetSNDetial().Rows);
-            Assert.Equal(1, Scalar("SELECT printed FROM dbo.g_sn_tray"));
-            Assert.Single(App.GetComplementSNDetial(" AND c.car_no = 1001 ").Rows);
+            Assert.Equal(2L, Scalar("SELECT sum(printed) FROM dbo.g_sn_tray"));
+            Assert.Equal(2, App.GetComplementSNDetial(" AND c.car_no = 1001 ").Rows.Count);
             Assert.Empty(App.GetComplementSNDetial(" AND c.car_no = 1004 ").Rows);
         }
 
-        private void Release()
+        [Fact]
+        public void ReleaseOrders()
         {
-            Scalar("INSERT INTO dbo.g_workorder (part_id, type, car_no, knr, shift_code) VALUES (1, 'N', 1001, 'K1001', 'A');" +
-                   "INSERT INTO dbo.g_workorder_detail (workorder_id, type) VALUES (1, 'C');" +
-                   "INSERT INTO dbo.g_workorder_sn (serial_number, wo_detail_id, part_id) VALUES ('SN1', 1, 3);" +
-                   "INSERT INTO dbo.g_sn_tray VALUES ('SN1', '0001', 1, 2, 0)");
+            string startCarNo = App.GetStartCarNo("VW-A");
+            Assert.Equal(string.Empty, App.CheckOrder("VW-A", startCarNo, 2));
+            Assert.Equal(string.Empty, Release(startCarNo, 2));
+
+            Assert.Equal("1004", App.GetStartCarNo("VW-A"));
+            Assert.Equal(new object[] { 1003, 1004 }, Column(App.GetOrderSummary("F1", "VW-A"), "car_no"));
+            DataTable sn = App.GetSNDetial();
+            Assert.Equal(new object[] { 1001, 1001, 1002, 1002 }, Column(sn, "car_no"));
+            Assert.Equal(new object[] { 1, 1, 2, 2 }, Column(sn, "tray_loc"));
+            Assert.Equal(new object[] { "N", "C", "N", "N" }, Column(sn, "wo_detail_type"));
+            Assert.Equal(new object[] { "N", "N", "K", "K" }, Column(sn, "wo_type"));
+            Assert.Equal(new object[] { "L", "R", "L", "R" }, Column(sn, "tray_code"));
+            Assert.Equal("0001", App.GetNotFullTrayNo("VW-A"));
+            Assert.Equal(2, App.GetMaxLocByTrayNo("0001"));
+        }
+
+        [Fact]
+        public void ReleaseContinuesATrayWithRoomAndFillsIt()
+        {
+            Release("1001", 2);
+            App.update("1", "1003", "3", 1);
+            Assert.Equal(string.Empty, Release("1003", 2, true));
+
+            Assert.Equal(4, App.GetMaxLocByTrayNo("0001"));
+            Assert.Equal(string.Empty, App.GetNotFullTrayNo("VW-A"));
+            Assert.Equal("0002", App.GetNewTrayNo());
+        }
+
+        [Fact]
+        public void ReleaseFromACarThatIsNotWaitingChangesNothing()
+        {
+            Assert.Equal("车号 1003 没有待释放的排序单", Release("1003", 2));
+            Assert.Empty(App.GetSNDetial().Rows);
+            Assert.Equal("1001", App.GetStartCarNo("VW-A"));
+            Assert.Equal("0001", App.GetNewTrayNo());
+        }
+
+        [Fact]
+        public void ImportReceivedOrderLines()
+        {
+            int orderId = 0;
+            string message = null;
+            Assert.Equal("OK", App.Update("F1", "order.xml", "S005", "S1", "1005", "LAV-FL", "K1005", ref orderId, ref message, 1));
+            Assert.Equal(string.Empty, message);
+            int firstId = orderId;
+            Assert.Equal("OK", App.Update("F1", "order.xml", "S005", "S1", "1005", "LAV-FR", "K1005", ref orderId, ref message, 1));
+            Assert.Equal(firstId, orderId);
+
+            DataTable row = App.GetRow("F1", "VW-A", "1", "1005", "S005");
+            Assert.Equal("Lavida", row.Rows[0]["model_name"]);
+            Assert.Equal("K1005", row.Rows[0]["knr"]);
+            Assert.Equal(2L, Scalar("SELECT count(*) FROM dbo.g_vw_order_detail WHERE order_id = " + orderId));
+        }
+
+        [Fact]
+        public void ImportOfAnUnknownPartLeavesTheOrderAbnormal()
+        {
+            int orderId = 0;
+            string message = null;
+            Assert.Equal("NG", App.Update("F1", "order.xml", "S006", "S1", "1006", "LAV-ZZ", "K1006", ref orderId, ref message, 1));
+            Assert.Equal("零件号 LAV-ZZ 不存在", message);
+            Assert.Equal(new object[] { 1003, 1006 }, Column(App.GetOrderErrorMessage2("F1", "VW-A"), "car_no"));
+        }
+
+        [Fact]
+        public void EnterAnOrderByHand()
+        {
+            Assert.Equal(new object[] { "轿车" }, Column(App.GetMode_type(), "type_name"));
+            Assert.Equal(1004, App.GetMaxCode("VW-A", "1", "F1").Rows[0][0]);
+            Assert.Equal(new object[] { "LAV-FL", "LAV-FR" }, Column(App.GetPart_type("S", "1"), "part_no"));
+
+            int orderId = 0;
+            Assert.Equal("OK", App.InsertTitle("F1", "VW-A", "1", "S010", "S1", "1010", "1", "K1010", 1, "VIN1010", ref orderId, 1, "Y"));
+            Assert.Equal(1010, App.GetRow("F1", "VW-A", "1", "1010", "S010").Rows[0]["car_no"]);
+            Assert.Equal(2L, Scalar("SELECT count(*) FROM dbo.g_vw_order_detail WHERE is_charge = 'Y' AND order_id = " + orderId));
+        }
+
+        [Fact]
+        public void EnteringACarAlreadyOnTheLineIsRefused()
+        {
+            int orderId = -1;
+            Assert.Equal("车号 1001 已存在", App.InsertTitle("F1", "VW-A", "1", "S011", "S1", "1001", "1", "K1011", 1, "", ref orderId, 1, "N"));
+            Assert.Equal(0, orderId);
+            Assert.Equal(4L, Scalar("SELECT count(*) FROM dbo.g_vw_order"));
+        }
+
+        [Fact]
+        public void EditAnOrder()
+        {
+            Assert.Equal("OK", App.updateTitle("F1", "1", "S101", "S1", "1101", "1", 1, 1, "Y"));
+            Assert.True(App.updateDetail("1", "N", "LAV-FR", 1));
+            Assert.True(App.update("3", "1102", "4", 1));
+
+            Assert.Single(App.GetRow("F1", "VW-A", "1", "1101", "S101").Rows);
+            Assert.Equal(new object[] { "LAV-FL" }, Column(App.GetOrderDetail("F1", "VW-A").Select("is_charge = 'Y'"), "part_no"));
+            Assert.Equal(new object[] { "S002", "S004" }, Column(App.GetAll("F1", "3"), "order_seq"));
+        }
+
+        /// <summary>
+        /// Releases qty orders of line VW-A from the start car, as the release screen does.
+        /// </summary>
+        protected string Release(string startCarNo, int qty, bool useOldTray = false)
+        {
+            string trayNo = useOldTray ? App.GetNotFullTrayNo("VW-A") : App.GetNewTrayNo();
+            return App.ReleaseOrder(startCarNo, trayNo, useOldTray ? 1 : 0, "VW-A", "A", qty);
         }
 
         protected static object[] Column(DataTable dt, string name)
         {
-            object[] values = new object[dt.Rows.Count];
-            for (int i = 0; i < values.Length; i++) values[i] = dt.Rows[i][name];
-            return values;
+            return Column(dt.Select(), name);
+        }
+
+        protected static object[] Column(DataRow[] rows, string name)
+        {
+            return Array.ConvertAll(rows, row => row[name]);
         }
     }
 }

@@ -140,3 +140,145 @@ CREATE TABLE dbo.sys_model_prodinfo (
     insp_page_forecolor    smallint NOT NULL DEFAULT 0,
     insp_special_char      varchar(10)
 );
+
+CREATE SEQUENCE dbo.g_sn_seq;
+
+-- Stored procedures: the arguments in the order of their callers' parameter lists, outputs INOUT.
+
+CREATE PROCEDURE dbo.updateStatus(p_status integer, p_car_no integer, p_order_id integer, update_userid integer)
+LANGUAGE sql AS $$
+    UPDATE dbo.g_vw_order SET status = p_status, car_no = p_car_no WHERE order_id = p_order_id;
+$$;
+
+CREATE PROCEDURE dbo.UpdateDetail(p_order_id integer, p_is_charge char(1), p_list_elno varchar, update_userid integer)
+LANGUAGE sql AS $$
+    UPDATE dbo.g_vw_order_detail SET is_charge = p_is_charge WHERE order_id = p_order_id AND list_elno = p_list_elno;
+$$;
+
+-- One line of a received order file: the order of that order_seq and car_no, made if new,
+-- gets el_no as a detail line; an el_no that no part has leaves the order abnormal.
+CREATE PROCEDURE dbo.PR_ImportPacketReception(factory_code varchar, xml_name varchar, p_order_seq varchar,
+    p_site varchar, p_car_no integer, el_no varchar, p_knr varchar,
+    INOUT isok varchar, INOUT p_order_id integer, INOUT message varchar, update_userid integer)
+LANGUAGE plpgsql AS $$
+DECLARE
+    v_part_id integer;
+BEGIN
+    SELECT order_id INTO p_order_id FROM dbo.g_vw_order
+     WHERE factory_id = factory_code AND order_seq = p_order_seq AND car_no = p_car_no;
+    IF p_order_id IS NULL THEN
+        INSERT INTO dbo.g_vw_order (order_seq, car_no, status, cust_pdline, factory_id, site, knr)
+        SELECT p_order_seq, p_car_no, 1, (SELECT cust_pdline_name FROM dbo.sys_cust_pdline WHERE site = p_site),
+               factory_code, p_site, p_knr
+        RETURNING order_id INTO p_order_id;
+    END IF;
+    INSERT INTO dbo.g_vw_order_detail (order_id, list_elno) VALUES (p_order_id, el_no);
+
+    SELECT part_id INTO v_part_id FROM dbo.sys_part WHERE part_no = el_no;
+    IF v_part_id IS NULL THEN
+        isok := 'NG';
+        message := '零件号 ' || el_no || ' 不存在';
+        UPDATE dbo.g_vw_order SET status = -1, error_message = message WHERE order_id = p_order_id;
+    ELSE
+        isok := 'OK';
+        message := '';
+        UPDATE dbo.g_vw_order
+           SET model_part_id = (SELECT b.part_id FROM dbo.sys_bom b JOIN dbo.sys_bom_detail d ON d.bom_id = b.bom_id
+                                 WHERE d.item_part_id = v_part_id LIMIT 1)
+         WHERE order_id = p_order_id AND model_part_id IS NULL;
+    END IF;
+END $$;
+
+-- An order entered by hand: the model's BOM gives its detail lines.
+CREATE PROCEDURE dbo.InsertPacketReception(p_factory_id varchar, p_cust_pdline varchar, com_mode varchar,
+    p_order_seq varchar, p_site varchar, p_car_no integer, model_code integer, p_knr varchar, num integer, vin varchar,
+    INOUT isok varchar, INOUT p_order_id integer, update_userid integer, p_is_charge char(1))
+LANGUAGE plpgsql AS $$
+DECLARE
+    v_bom_id integer;
+    v_part_id integer;
+BEGIN
+    IF EXISTS (SELECT 1 FROM dbo.g_vw_order WHERE cust_pdline = p_cust_pdline AND car_no = p_car_no) THEN
+        isok := '车号 ' || p_car_no || ' 已存在';
+        p_order_id := 0;
+        RETURN;
+    END IF;
+    SELECT b.bom_id, p.part_id INTO v_bom_id, v_part_id
+      FROM dbo.sys_part p JOIN dbo.sys_bom b ON b.part_id = p.part_id WHERE p.model_id = model_code;
+    INSERT INTO dbo.g_vw_order (order_seq, car_no, model_part_id, status, cust_pdline, factory_id, site, knr)
+    VALUES (p_order_seq, p_car_no, v_part_id, 1, p_cust_pdline, p_factory_id, p_site, p_knr)
+    RETURNING order_id INTO p_order_id;
+    INSERT INTO dbo.g_vw_order_detail (order_id, list_elno, is_charge)
+    SELECT p_order_id, p.part_no, p_is_charge
+      FROM dbo.sys_bom_detail d JOIN dbo.sys_part p ON p.part_id = d.item_part_id WHERE d.bom_id = v_bom_id;
+    isok := 'OK';
+END $$;
+
+CREATE PROCEDURE dbo.UpdatePacketReception(p_factory_id varchar, com_mode varchar, p_order_seq varchar, p_site varchar,
+    p_car_no integer, model_code integer, INOUT isok varchar, p_order_id integer, update_userid integer, p_is_charge char(1))
+LANGUAGE plpgsql AS $$
+BEGIN
+    UPDATE dbo.g_vw_order
+       SET factory_id = p_factory_id, order_seq = p_order_seq, site = p_site, car_no = p_car_no,
+           model_part_id = (SELECT p.part_id FROM dbo.sys_part p JOIN dbo.sys_bom b ON b.part_id = p.part_id
+                             WHERE p.model_id = model_code)
+     WHERE order_id = p_order_id;
+    UPDATE dbo.g_vw_order_detail SET is_charge = p_is_charge WHERE order_id = p_order_id;
+    isok := 'OK';
+END $$;
+
+-- Releases up to qty waiting orders of the line, from the one whose car is start_car_no: each
+-- gets a work order, a detail and a serial number for each of its lines, and a place in tray tray_no.
+CREATE PROCEDURE dbo.sys_release_order(start_car_no integer, p_tray_no varchar, use_old_tray integer,
+    p_cust_pdline varchar, p_shift_code varchar, qty integer, INOUT tres varchar)
+LANGUAGE plpgsql AS $$
+DECLARE
+    v_line dbo.sys_cust_pdline;
+    v_start_id integer;
+    v_loc integer := 0;
+    v_order record;
+    v_line_part record;
+    v_wo_id integer;
+    v_detail_id integer;
+    v_sn varchar;
+BEGIN
+    SELECT * INTO v_line FROM dbo.sys_cust_pdline WHERE cust_pdline_name = p_cust_pdline;
+    SELECT order_id INTO v_start_id FROM dbo.g_vw_order
+     WHERE cust_pdline = p_cust_pdline AND car_no = start_car_no AND status IN (1, 3);
+    IF v_start_id IS NULL THEN
+        tres := '车号 ' || start_car_no || ' 没有待释放的排序单';
+        RETURN;
+    END IF;
+    IF use_old_tray = 1 THEN
+        SELECT count(DISTINCT tray_loc) INTO v_loc FROM dbo.g_sn_tray WHERE tray_no = p_tray_no;
+    END IF;
+
+    FOR v_order IN SELECT * FROM dbo.g_vw_order
+                    WHERE cust_pdline = p_cust_pdline AND status IN (1, 3) AND order_id >= v_start_id
+                    ORDER BY order_id LIMIT qty LOOP
+        v_loc := v_loc + 1;
+        INSERT INTO dbo.g_workorder (part_id, type, car_no, knr, shift_code)
+        VALUES (v_order.model_part_id, CASE WHEN v_order.status = 3 THEN 'K' ELSE 'N' END,
+                v_order.car_no, v_order.knr, p_shift_code)
+        RETURNING ruid INTO v_wo_id;
+        FOR v_line_part IN SELECT p.part_id, p.part_location, d.is_charge
+                             FROM dbo.g_vw_order_detail d JOIN dbo.sys_part p ON p.part_no = d.list_elno
+                            WHERE d.order_id = v_order.order_id ORDER BY p.part_no LOOP
+            INSERT INTO dbo.g_workorder_detail (workorder_id, type)
+            VALUES (v_wo_id, CASE WHEN v_line_part.is_charge = 'Y' THEN 'C' ELSE 'N' END)
+            RETURNING ruid INTO v_detail_id;
+            v_sn := to_char(now(), 'YYMMDD') || lpad(nextval('dbo.g_sn_seq')::text, 6, '0');
+            INSERT INTO dbo.g_workorder_sn (serial_number, wo_detail_id, part_id, printed, create_ymd)
+            VALUES (v_sn, v_detail_id, v_line_part.part_id, 0, now());
+            INSERT INTO dbo.g_sn_tray (serial_number, tray_no, tray_loc, tray_id, printed)
+            VALUES (v_sn, p_tray_no, v_loc,
+                    (SELECT tray_id FROM dbo.g_tray WHERE part_location = v_line_part.part_location), 0);
+        END LOOP;
+        UPDATE dbo.g_vw_order SET status = 2 WHERE order_id = v_order.order_id;
+    END LOOP;
+
+    INSERT INTO dbo.g_tray_status (tray_no, cust_pdline_id, status)
+    VALUES (p_tray_no, v_line.cust_pdline_id, CASE WHEN v_loc < v_line.tray_capacity THEN 'E' ELSE 'F' END)
+    ON CONFLICT (tray_no) DO UPDATE SET status = EXCLUDED.status;
+    tres := '';
+END $$;
