@@ -10,14 +10,14 @@ using Xunit;
 namespace ProdOrderRelease.Tests
 {
     /// <summary>
-    /// The business layer's jobs on the running database, each test on a fresh seed (tests/seed.sql).
+    /// Tests on the running database, each on a fresh seed (tests/seed.sql).
     /// </summary>
-    public class ProdOrderReleaseAppTests
+    public abstract class DatabaseTests
     {
         protected readonly RemotingProxy Proxy = new RemotingProxy();
         protected readonly ProdOrderReleaseApp App;
 
-        public ProdOrderReleaseAppTests()
+        protected DatabaseTests()
         {
             Proxy.GetScalar(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.sql")));
             App = new ProdOrderReleaseApp(Proxy);
@@ -28,6 +28,31 @@ namespace ProdOrderRelease.Tests
             return Proxy.GetScalar(sql);
         }
 
+        /// <summary>
+        /// Releases qty orders of line VW-A from the start car, as the release screen does.
+        /// </summary>
+        protected string Release(string startCarNo, int qty, bool useOldTray = false)
+        {
+            string trayNo = useOldTray ? App.GetNotFullTrayNo("VW-A") : App.GetNewTrayNo();
+            return App.ReleaseOrder(startCarNo, trayNo, useOldTray ? 1 : 0, "VW-A", "A", qty);
+        }
+
+        protected static object[] Column(DataTable dt, string name)
+        {
+            return Column(dt.Select(), name);
+        }
+
+        protected static object[] Column(DataRow[] rows, string name)
+        {
+            return Array.ConvertAll(rows, row => row[name]);
+        }
+    }
+
+    /// <summary>
+    /// The business layer's jobs.
+    /// </summary>
+    public class ProdOrderReleaseAppTests : DatabaseTests
+    {
         [Fact]
         public void ProductionLines()
         {
@@ -239,25 +264,6 @@ namespace ProdOrderRelease.Tests
             Assert.Single(App.GetRow("F1", "VW-A", "1", "1101", "S101").Rows);
             Assert.Equal(new object[] { "LAV-FL" }, Column(App.GetOrderDetail("F1", "VW-A").Select("is_charge = 'Y'"), "part_no"));
             Assert.Equal(new object[] { "S002", "S004" }, Column(App.GetAll("F1", "3"), "order_seq"));
-        }
-
-        /// <summary>
-        /// Releases qty orders of line VW-A from the start car, as the release screen does.
-        /// </summary>
-        protected string Release(string startCarNo, int qty, bool useOldTray = false)
-        {
-            string trayNo = useOldTray ? App.GetNotFullTrayNo("VW-A") : App.GetNewTrayNo();
-            return App.ReleaseOrder(startCarNo, trayNo, useOldTray ? 1 : 0, "VW-A", "A", qty);
-        }
-
-        protected static object[] Column(DataTable dt, string name)
-        {
-            return Column(dt.Select(), name);
-        }
-
-        protected static object[] Column(DataRow[] rows, string name)
-        {
-            return Array.ConvertAll(rows, row => row[name]);
         }
     }
 }

@@ -16,10 +16,10 @@ namespace Com.Garravik.MES.App
 
         private const char TAB = '\t';
         private const string NEW_LINE = "\r\n";
-        private static string BarTenderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"App_Data\Bartend\bartend.exe");
-        private static string LabelPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"App_Data\LabelFile");
-        private static string TemplatePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"App_Data\Template");
-        private static string TempPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"App_Data\Temp");
+        private static string BarTenderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "Bartend", "bartend.exe");
+        private static string LabelPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "LabelFile");
+        private static string TemplatePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "Template");
+        private static string TempPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "Temp");
 
         private static object _lock_print_object = new object();
 
