@@ -10,12 +10,12 @@ if ! ls /usr/lib/postgresql/*/bin/initdb >/dev/null 2>&1; then
 fi
 bin=$(dirname "$(ls /usr/lib/postgresql/*/bin/initdb | tail -n 1)")
 as_postgres() { runuser -u postgres -- "$@"; }
-if ! as_postgres "$bin/pg_ctl" -D "$data" status >/dev/null 2>&1; then
-  if [ ! -f "$data/PG_VERSION" ]; then
-    rm -rf "$data" && install -d -o postgres -m 700 "$data"
-    as_postgres "$bin/initdb" -D "$data" -U postgres -A trust -E UTF8 --locale=C.UTF-8 >/dev/null
-  fi
-  as_postgres "$bin/pg_ctl" -D "$data" -l "$data/server.log" -o "-h 127.0.0.1 -p $port -k /tmp" -w start >/dev/null
+# A server that this shell cannot reach (another network namespace) may still hold $data.
+if ! "$bin/pg_isready" -q -h 127.0.0.1 -p $port; then
+  if as_postgres "$bin/pg_ctl" -D "$data" status >/dev/null 2>&1; then data=$(mktemp -d "$data.XXXXXX"); fi
+  rm -rf "$data" && install -d -o postgres -m 700 "$data"
+  as_postgres "$bin/initdb" -D "$data" -U postgres -A trust -E UTF8 --locale=C.UTF-8 >/dev/null
+  as_postgres "$bin/pg_ctl" -D "$data" -l "$data/server.log" -o "-h 127.0.0.1 -p $port -k $data" -w start >/dev/null
 fi
 psql() { PGOPTIONS=--client-min-messages=warning command psql -h 127.0.0.1 -p $port -U postgres -v ON_ERROR_STOP=1 -q "$@"; }
 psql -d postgres -c "DROP DATABASE IF EXISTS mes WITH (FORCE)" -c "CREATE DATABASE mes" \
