@@ -67,7 +67,7 @@ namespace Example
 
             Console.WriteLine("== Mark printed");
             Console.WriteLine("labels: {0}, tray pages: {1}", app.UpdateBarcodePrintStatus(sn), app.UpdateTrayPagePrintStatus(sn));
-            Console.WriteLine("to print: {0}, to print again: {1}", app.GetSNDetial().Rows.Count, app.GetComplementSNDetial(" ").Rows.Count);
+            Console.WriteLine("to print: {0}, to print again: {1}", app.GetSNDetial().Rows.Count, app.GetComplementSNDetial(" ", null).Rows.Count);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Data;
 using System.IO;
 using ApServerProvider;
@@ -145,7 +146,7 @@ namespace ProdOrderRelease.Tests
             Assert.Equal(new object[] { "LAV-FL", "3C-LAV-FR" }, Column(sn, "part_no"));
             Assert.Equal("0001", sn.Rows[0]["tray_no"]);
             Assert.Equal("右前托盘", sn.Rows[1]["tray_name"]);
-            Assert.Empty(App.GetComplementSNDetial(" ").Rows);
+            Assert.Empty(App.GetComplementSNDetial(" ", null).Rows);
 
             DataTable info = App.GetModelProdInfo(Convert.ToInt32(sn.Rows[0]["model_id"]));
             Assert.Equal("Barcode.btw", info.Rows[0]["barcode_template"]);
@@ -161,8 +162,8 @@ namespace ProdOrderRelease.Tests
 
             Assert.Empty(App.GetSNDetial().Rows);
             Assert.Equal(2L, Scalar("SELECT sum(printed) FROM dbo.g_sn_tray"));
-            Assert.Equal(2, App.GetComplementSNDetial(" AND c.car_no = 1001 ").Rows.Count);
-            Assert.Empty(App.GetComplementSNDetial(" AND c.car_no = 1004 ").Rows);
+            Assert.Equal(2, App.GetComplementSNDetial(" AND c.car_no = @car_no ", new Hashtable { { "@car_no", "1001" } }).Rows.Count);
+            Assert.Empty(App.GetComplementSNDetial(" AND c.car_no = @car_no ", new Hashtable { { "@car_no", "1004" } }).Rows);
         }
 
         [Fact]

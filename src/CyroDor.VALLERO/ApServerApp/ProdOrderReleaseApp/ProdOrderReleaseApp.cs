@@ -678,7 +678,10 @@ namespace Com.Garravik.MES.App
 
         }
 
-        public DataTable GetComplementSNDetial(string value)
+        /// <summary>
+        /// 补打查询：value 为附加条件，查询值以 @参数 写入条件，值放在 ht 中
+        /// </summary>
+        public DataTable GetComplementSNDetial(string value, Hashtable ht)
         {
             StringBuilder strSql = new StringBuilder(1024);
             strSql.Append("SELECT  a.serial_number , ");
@@ -721,7 +724,7 @@ namespace Com.Garravik.MES.App
             strSql.Append("WHERE   a.printed = 1 " + value);
             strSql.Append("ORDER BY a.ruid ");
 
-            return _remotingProxy.GetDataTable(strSql.ToString());
+            return _remotingProxy.GetDataTable(strSql.ToString(), ht);
 
         }
 
