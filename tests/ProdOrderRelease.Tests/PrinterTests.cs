@@ -67,6 +67,7 @@ namespace ProdOrderRelease.Tests
         [Fact]
         public void PrintInspectionPage()
         {
+            Assert.False(Printer.PrintInspPage(App.GetSNDetial(), "InspPage.xls"));
             Release("1001", 2);
 
             List<string> printed = Printed(() => Assert.True(Printer.PrintInspPage(App.GetSNDetial(), "InspPage.xls")));

@@ -107,7 +107,7 @@ namespace Com.Garravik.MES.App
             string modelPath = Path.Combine(TemplatePath, templateFile);
             string reportPath = Path.Combine(TempPath, string.Format("{0}_{1}.xls", templateFile, DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss")));
 
-            if (snData == null)
+            if (!CommonListData.CheckDataValid(snData))
                 return false;
 
             // 创建Hashtable对象，用来存放替换内容对象
