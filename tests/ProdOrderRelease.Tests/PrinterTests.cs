@@ -35,6 +35,13 @@ namespace ProdOrderRelease.Tests
                 sn.Rows[3]["serial_number"] + "\t--\tLavida\t--抽样条码--\t轿车\t右前靠背 2\t" + date + "\tYFJC\t气囊爆破\t",
             }, File.ReadAllLines(log));
             Assert.Equal(string.Empty, File.ReadAllText(AppData("LabelFile", "Barcode.txt")));
+
+            string folder = AppData("LabelFile", "Label Copy");
+            Directory.CreateDirectory(folder);
+            File.Copy(AppData("LabelFile", "Barcode.btw"), Path.Combine(folder, "Barcode.btw"), true);
+            File.Delete(Path.Combine(folder, "print.log"));
+            Assert.True(Printer.PrintSerialNumber(sn, "Label Copy/Barcode.btw", "Label Copy/Barcode.txt"));
+            Assert.Equal(File.ReadAllLines(log)[..3], File.ReadAllLines(Path.Combine(folder, "print.log"))[..3]);
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace Com.Garravik.MES.AP
         /// </summary>
         public static void Print(string barTenderPath, string templatePath)
         {
-            using (Process process = Process.Start(barTenderPath, string.Format("/F={0} /P /X", templatePath)))
+            using (Process process = Process.Start(barTenderPath, new[] { "/F=" + templatePath, "/P", "/X" }))
                 process.WaitForExit();
         }
     }
