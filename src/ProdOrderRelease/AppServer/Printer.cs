@@ -58,7 +58,7 @@ namespace Com.Garravik.MES.App
                 sb.Append(TAB);
                 sb.Append(row["enum_desc"].ToString() + " " + row["tray_loc"].ToString());
                 sb.Append(TAB);
-                sb.Append(DateTime.Parse(row["create_ymd"].ToString()).ToString("yyyy年MM月dd日").ToString());
+                sb.Append(DateTime.Parse(row["create_ymd"].ToString()).ToString("yyyy年MM月dd日"));
                 sb.Append(TAB);
                 sb.Append("YFJC");
                 sb.Append(TAB);
