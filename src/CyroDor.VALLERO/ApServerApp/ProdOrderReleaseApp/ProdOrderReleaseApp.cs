@@ -390,7 +390,7 @@ namespace Com.Garravik.MES.App
         }
 
         //修改标题页
-        public string updateTitle(string factory_id, string comMode, string order_seq, string site, string car_no, string model_code, int orderid, int userid,string istrue)
+        public string updateTitle(string factory_id, string comMode, string order_seq, string site, string car_no, string model_code, int orderid, int userid,string is_charge)
         {
             Hashtable ht = new Hashtable();
 
@@ -413,7 +413,7 @@ namespace Com.Garravik.MES.App
             pList.Add(new StoreProcedureParameter(DbType.String, ParameterDirection.Input, "@order_id", orderid));
 
             pList.Add(new StoreProcedureParameter(DbType.String, ParameterDirection.Input, "@update_userid", userid));
-            pList.Add(new StoreProcedureParameter(DbType.String, ParameterDirection.Input, "@is_charge", istrue));
+            pList.Add(new StoreProcedureParameter(DbType.String, ParameterDirection.Input, "@is_charge", is_charge));
             _remotingProxy.ExecuteSotreProcedure("dbo.UpdatePacketReception", pList,ref ht);
             if (!ht.ContainsKey("@isok")) return string.Empty;
             return ht["@isok"].ToString();
